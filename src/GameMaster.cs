@@ -317,6 +317,8 @@ public class GameMaster : MonoBehaviour
             CreateNoWindow = true,
             WorkingDirectory = workingDirectory,
             UseShellExecute = false,
+            RedirectStandardError = true,
+            RedirectStandardOutput = true
         };
 
 
@@ -409,11 +411,10 @@ public class GameMaster : MonoBehaviour
                 LoadingCanvas.enabled = false;
                 break;
             case FileSearchType.Image:
-                // MarkImageToLoad is called before the new path is assigned, so it resets the
-                // stamp based on the previous path. The reload of the new file then relies on its
-                // write time being later than the stored stamp.
-                MarkImageToLoad();
+                // The new path is assigned first, so MarkImageToLoad resets the stamp for the
+                // chosen file and it loads whatever its write time.
                 ImageFilePath = FileBrowser.SelectedFile;
+                MarkImageToLoad();
                 break;
             case FileSearchType.PresetConfig:
                 PostProcessingMaster.LoadPresetFile(FileBrowser.SelectedFile);

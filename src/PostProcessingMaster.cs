@@ -468,15 +468,12 @@ public class PostProcessingMaster : TNMonoBehaviour
         {
             DOFMaxBlurSizeSlider.enabled = false;
             DOFMaxBlurSizeSlider.onValueChanged.AddListener(a => OnDofMaxBlurSizeChange());
-            // This sets the aperture label rather than the max blur size label. The max blur label
-            // stays unset until OnDofMaxBlurSizeChange runs.
-            DOFApertureValue.text = Math.Round(DOFApertureSlider.value, 2).ToString();
+            DOFMaxBlurSizeValue.text = Math.Round(DOFMaxBlurSizeSlider.value, 2).ToString();
         }
     }
     
     /// <summary>
-    /// Same pattern as ToggleAmbientOcclusion for depth of field. Unlike the other effects, neither
-    /// branch recolours DepthOfFieldPanel.
+    /// Same pattern as ToggleAmbientOcclusion for depth of field.
     /// </summary>
     private void ToggleDepthOfField()
     {
@@ -490,6 +487,7 @@ public class PostProcessingMaster : TNMonoBehaviour
             DOFApertureSlider.enabled = dof.active;
             DOFFocalLengthSlider.enabled = dof.active;
             DOFMaxBlurSizeSlider.enabled = dof.active;
+            DepthOfFieldPanel.color = GetPanelColor(dof.active);
             ReplaceSettings(dof);
         }
         else
@@ -516,6 +514,7 @@ public class PostProcessingMaster : TNMonoBehaviour
             // GetSetting.
             dof.kernelSize.overrideState = true;
             
+            DepthOfFieldPanel.color = GetPanelColor(true);
             ReplaceSettings(dof);
             
             // Must run after ReplaceSettings, or GetSetting<DepthOfField> would find no instance.
