@@ -75,6 +75,8 @@ public class Host
         GameMaster.FloorToggle.onValueChanged.AddListener(on => GameMaster.ToggleFloor());
         GameMaster.LightingSlider.onValueChanged.AddListener(value => GameMaster.SetLighting());
         GameMaster.CameraControlMode.onValueChanged.AddListener(index => GameMaster.OnCameraControlChange());
+        // The scene's help text starts as the one for the dropdown's first mode.
+        GameMaster.OnCameraControlChange();
         RunFrames(1);
     }
 
@@ -130,14 +132,14 @@ public class Host
     }
 
     /// <summary>
-    /// Runs one typed command and returns what the user sees change.
+    /// Runs one typed command and returns what the user sees when it changed.
     /// </summary>
     public string Execute(string line)
     {
         string[] words = line.Trim().Split(' ', 2);
         string argument = words.Length > 1 ? words[1].Trim() : string.Empty;
         string[] values = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        string status = GameMaster.StatusText.text;
+        string seen = Show(string.Empty);
         switch (words[0])
         {
             case "click":
@@ -210,7 +212,8 @@ public class Host
             default:
                 return "Commands: click METHOD, key KEY [FRAMES], drag DX DY [shift], wheel AMOUNT, set FIELD VALUE, choose ENTRY, frames N, show [FIELD|camera]\n";
         }
-        return GameMaster.StatusText.text == status ? string.Empty : "Status: " + GameMaster.StatusText.text + "\n";
+        string now = Show(string.Empty);
+        return now == seen ? string.Empty : now;
     }
 
     /// <summary>
