@@ -119,11 +119,11 @@ public class Host
     }
 
     // As the engine does, an exception from a script is logged and the frame goes on.
-    private static void Call(object target, string method, params object[] arguments)
+    private static void Call(object target, string method)
     {
         try
         {
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(target, arguments);
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(target, null);
         }
         catch (TargetInvocationException ex)
         {
@@ -140,9 +140,31 @@ public class Host
         string argument = words.Length > 1 ? words[1].Trim() : string.Empty;
         string[] values = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         string seen = Show(string.Empty);
-        switch (words[0])
+        try
+        {
+            if (words[0] == "show")
+            {
+                return Show(argument);
+            }
+            Run(words[0], argument, values);
+        }
+        catch (Exception ex) when (ex is ArgumentException || ex is FormatException || ex is IndexOutOfRangeException)
+        {
+            return ex.Message + "\n";
+        }
+        string now = Show(string.Empty);
+        return now == seen ? string.Empty : now;
+    }
+
+    private void Run(string verb, string argument, string[] values)
+    {
+        switch (verb)
         {
             case "click":
+                if (typeof(GameMaster).GetMethod(argument) == null)
+                {
+                    throw new ArgumentException("No button calls " + argument);
+                }
                 Call(GameMaster, argument);
                 RunFrames(1);
                 break;
@@ -174,7 +196,7 @@ public class Host
                 string value = argument.Substring(values[0].Length).Trim();
                 if (control is Behaviour behaviour && !behaviour.enabled)
                 {
-                    return values[0] + " is disabled\n";
+                    throw new ArgumentException(values[0] + " is disabled");
                 }
                 try
                 {
@@ -194,7 +216,8 @@ public class Host
                             break;
                     }
                 }
-                catch (Exception ex)
+                // A script that throws is logged, as the engine does; a mistyped value is the user's to see.
+                catch (Exception ex) when (!(ex is FormatException))
                 {
                     Debug.LogError(ex);
                 }
@@ -207,13 +230,9 @@ public class Host
             case "frames":
                 RunFrames(int.Parse(argument));
                 break;
-            case "show":
-                return Show(argument);
             default:
-                return "Commands: click METHOD, key KEY [FRAMES], drag DX DY [shift], wheel AMOUNT, set FIELD VALUE, choose ENTRY, frames N, show [FIELD|camera]\n";
+                throw new ArgumentException("Commands: click METHOD, key KEY [FRAMES], drag DX DY [shift], wheel AMOUNT, set FIELD VALUE, choose ENTRY, frames N, show [FIELD|camera]");
         }
-        string now = Show(string.Empty);
-        return now == seen ? string.Empty : now;
     }
 
     /// <summary>
