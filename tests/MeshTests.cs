@@ -43,7 +43,7 @@ public class MeshTests
         Assert.Null(Renderer("paint|body").material.mainTexture);
         Transform camera = host.GameMaster.CameraControl.transform;
         Assert.Equal("(2.00, 1.50, 6.00)", camera.position.ToString());
-        Assert.Equal((-camera.position.normalized).ToString(), camera.forward.ToString());
+        Assert.Equal((Vector3.zero - camera.position).normalized.ToString(), camera.forward.ToString());
         Assert.Equal("Status: Mesh loaded successfully\nOpen: MenuCanvas\n", host.Show(string.Empty));
     }
 
