@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using System.Timers;
 using TMPro;
 using UnityEngine;
@@ -300,7 +301,11 @@ public class GameMaster : MonoBehaviour
             // whole tree.
             if (parentObject.name.StartsWith("paint", StringComparison.OrdinalIgnoreCase))
             {
-                child.gameObject.GetComponent<MeshRenderer>().material.mainTexture = paint;
+                MeshRenderer renderer = child.gameObject.GetComponent<MeshRenderer>();
+                // The texture it replaces sits on the paint renderers alone, so it is freed here
+                // instead of piling up with every reload.
+                Destroy(renderer.material.mainTexture);
+                renderer.material.mainTexture = paint;
             }
 
             ApplyPaintToObject(child, paint);
@@ -322,17 +327,20 @@ public class GameMaster : MonoBehaviour
         };
 
 
-        Process process = new Process() { StartInfo = psi };
+        using Process process = new Process() { StartInfo = psi };
         process.Start();
+        // Both pipes are read while the converter runs, so neither can fill up and stall it.
+        Task<string> error = process.StandardError.ReadToEndAsync();
+        string output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
 
         if (process.ExitCode != 0)
         {
             SetStatusError("Error in image conversion");
             DebugLogger.Log("Process Output:");
-            DebugLogger.Log(process.StandardOutput.ReadToEnd());
+            DebugLogger.Log(output);
             DebugLogger.Log("Process Error:");
-            DebugLogger.Log(process.StandardError.ReadToEnd());
+            DebugLogger.Log(error.Result);
         }
         // The converter is expected to write _temp_.png into its own working directory. The path
         // is returned even when the exit code is non-zero, so a stale or missing file surfaces as

@@ -3,6 +3,7 @@ using ProtoBuf;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using UnityEngine;
 
 public class MeshLoader : TNMonoBehaviour
@@ -39,7 +40,7 @@ public class MeshLoader : TNMonoBehaviour
             isEncrypted = true;
         }
 
-        Process process = new Process();
+        using Process process = new Process();
         ProcessStartInfo psi = new ProcessStartInfo()
         {
             FileName = ExePath,
@@ -51,27 +52,35 @@ public class MeshLoader : TNMonoBehaviour
             RedirectStandardOutput = true
         };
         process.StartInfo = psi;
-        process.Start();
-        process.WaitForExit();
-
-        if (process.ExitCode == 0)
+        try
         {
-            GameObject toReturn = LoadFile();
+            process.Start();
+            // Both pipes are read while the importer runs, so neither can fill up and stall it.
+            Task<string> error = process.StandardError.ReadToEndAsync();
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+
+            if (process.ExitCode == 0)
+            {
+                GameObject toReturn = LoadFile();
+                return toReturn;
+            }
+
+            GameMaster.SetStatusError("Mesh failed to import.");
+            DebugLogger.Log("Process Output:");
+            DebugLogger.Log(output);
+            DebugLogger.Log("Process Error:");
+            DebugLogger.Log(error.Result);
+            return null;
+        }
+        finally
+        {
             if (isEncrypted)
             {
-                // The unpacked copy is deleted only after a successful import. If the importer
-                // fails, the temporary FBX stays on disk.
+                // The unpacked copy is deleted whether the import worked, failed or threw.
                 File.Delete(MeshFilePath);
             }
-            return toReturn;
         }
-
-        GameMaster.SetStatusError("Mesh failed to import.");
-        DebugLogger.Log("Process Output:");
-        DebugLogger.Log(process.StandardOutput.ReadToEnd());
-        DebugLogger.Log("Process Error:");
-        DebugLogger.Log(process.StandardError.ReadToEnd());
-        return null;
     }
 
     private GameObject LoadFile()
