@@ -171,10 +171,8 @@ public class GameMaster : MonoBehaviour
             {
                 try
                 {
-                    string inputPath, outputPath;
-                    inputPath = PackFilePath;
-                    SetStatusText("Packing file " + inputPath);
-                    outputPath = FileEncryptor.Pack(PackFilePath);
+                    SetStatusText("Packing file " + PackFilePath);
+                    string outputPath = FileEncryptor.Pack(PackFilePath);
                     string name = Path.GetFileName(outputPath);
                     // The packed output is copied one directory above the folder it was written
                     // in, and then that whole folder is deleted. Because File.Copy does not
@@ -571,8 +569,7 @@ public class GameMaster : MonoBehaviour
             }
             // Any real file write time is later than this stamp, so the next
             // DetermineImageWriteTime call schedules a reload.
-            DateTime oldDate = new DateTime(1990, 1, 1);
-            LastImageWriteTime = oldDate;
+            LastImageWriteTime = new DateTime(1990, 1, 1);
         }
     }
 }

@@ -62,8 +62,7 @@ public class MeshLoader : TNMonoBehaviour
 
             if (process.ExitCode == 0)
             {
-                GameObject toReturn = LoadFile();
-                return toReturn;
+                return LoadFile();
             }
 
             GameMaster.SetStatusError("Mesh failed to import.");
@@ -99,8 +98,7 @@ public class MeshLoader : TNMonoBehaviour
 
         string name = Path.GetFileNameWithoutExtension(UnityScene.filepath);
         MainObject = new GameObject(name);
-        Model rootNode = UnityScene.rootNode;
-        CreateObjects(rootNode, null);
+        CreateObjects(UnityScene.rootNode, null);
         GameMaster.SetStatusText("Mesh loaded successfully");
         return MainObject;
     }
@@ -122,7 +120,7 @@ public class MeshLoader : TNMonoBehaviour
                     parent = modelObject.transform,
                     localPosition = Vector3.zero,
                     localScale = Vector3.one,
-                    localRotation = Quaternion.Euler(0, 0, 0)
+                    localRotation = Quaternion.identity
                 }
             };
 
@@ -165,7 +163,7 @@ public class MeshLoader : TNMonoBehaviour
             }
         }
 
-        foreach (DataLib.Model child in model.children)
+        foreach (Model child in model.children)
         {
             CreateObjects(child, modelObject.transform);
         }

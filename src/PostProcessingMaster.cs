@@ -1090,7 +1090,7 @@ public class PostProcessingMaster : TNMonoBehaviour
             sp.Vignette.Roundness = VignetteRoundnessSlider.value;
         }
 
-        string json = UnityEngine.JsonUtility.ToJson(sp);
+        string json = JsonUtility.ToJson(sp);
 
         // Adds the extension unless it is already there in any case, so "a.JSON" stays as is and
         // "a" becomes "a.json".
@@ -1101,7 +1101,7 @@ public class PostProcessingMaster : TNMonoBehaviour
         
         // WriteAllText overwrites an existing file of the same name. It throws if the ScenePresets
         // directory does not exist.
-        System.IO.File.WriteAllText(Path.Combine("./ScenePresets", fileName), json);
+        File.WriteAllText(Path.Combine("./ScenePresets", fileName), json);
     }
 
     /// <summary>
@@ -1115,7 +1115,7 @@ public class PostProcessingMaster : TNMonoBehaviour
         // JsonUtility fills only the fields present in the JSON. An effect that was off at save
         // time was never written, so its preset object here may be null or default-constructed,
         // depending on how JsonUtility treats that field type.
-        ScenePreset sp = UnityEngine.JsonUtility.FromJson<ScenePreset>(json);
+        ScenePreset sp = JsonUtility.FromJson<ScenePreset>(json);
 
         GameMaster.LightingSlider.value = sp.LightRotation;
         GameMaster.FloorToggle.isOn = sp.FloorVisible;
